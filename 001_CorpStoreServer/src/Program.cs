@@ -1,0 +1,11 @@
+namespace CorpStoreServer
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            var main = new Main();
+            main.Run(args);
+        }
+    }
+}

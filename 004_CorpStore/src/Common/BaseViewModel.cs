@@ -1,0 +1,13 @@
+namespace CorpStore.Common
+{
+    using CorpStore.Controls.CloudStoreProtocol;
+    using Windows.Security.Credentials;
+    using Windows.UI.Popups;
+
+    /// <summary>
+    /// This is the shared base for view models and currently adds nothing to BindableBase.
+    /// </summary>
+    class BaseViewModel : BindableBase
+    {
+    }
+}

@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading.Tasks;
+using Windows.Storage;
+
+namespace StoreHelper {
+    public sealed class Log {
+        private string _logFn;
+        private StorageFile _logFile;
+        private bool _initialized = false;
+        private string _errStr = "";
+        public string errStr { get { return _errStr; } }
+        private long _numLinesSoFar = 0;
+        private long _maxLinesPerFile;
+        public async Task<bool> initAsync(string logFn, bool appendToExisting, long maxLinesPerFile = 5000) {
+            _errStr = "";
+            _maxLinesPerFile = maxLinesPerFile;
+            try {
+                // Names that already end in .log in any letter case are kept as given, so the
+                // backup name below is built from a name that contains .log.
+                if (!logFn.EndsWith(".log", StringComparison.OrdinalIgnoreCase))
+                    logFn += ".log";
+                _logFn = logFn;
+
+                StorageFolder df = ApplicationData.Current.LocalFolder;
+
+                // Without append, any old log is moved to the .bak name, replacing a previous
+                // backup; with append, counting starts from the lines already in the file.
+                if (!appendToExisting && await GenLib.FileExistsAsync(df, logFn)) {
+                    string backFn = logFn.Replace(".log", ".bak");
+                    await GenLib.MoveFileAsync(df, logFn, df, backFn, NameCollisionOption.ReplaceExisting);
+                }
+                else {
+                    //set _numLinesSoFar by reading the log file
+                    _numLinesSoFar = await GenLib.CountLines(df, logFn);
+                }
+
+                // ReplaceExisting gives an empty file when not appending; OpenIfExists keeps the
+                // old lines so the count read above stays accurate.
+                _logFile = await df.CreateFileAsync(logFn, appendToExisting ? CreationCollisionOption.OpenIfExists : CreationCollisionOption.ReplaceExisting);
+                _initialized = true;
+                logInfo("vvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvv");
+            }
+            catch (Exception exc) {
+                _errStr = "Unhandled exception while initializing log system: " + exc.Message;
+            }
+            return _initialized;
+        }
+
+        /// <summary>
+        /// Runs without being awaited, so lines written during the rename may still reach the old
+        /// file; the next append then starts a new .log file.
+        /// </summary>
+        private async void rotateFilesAsync() {
+            string backFn = _logFn.Replace(".log", ".bak");
+            await GenLib.RenameFileAsync(ApplicationData.Current.LocalFolder, _logFn, backFn, NameCollisionOption.ReplaceExisting);
+            _numLinesSoFar = 0;
+        }
+
+        public void shutdown() {
+            if (_initialized) {
+                logInfo("^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^^");
+            }
+            _initialized = false;
+        }
+
+        public event Action<string> OnLogEntry;
+
+        public void logInfo(string msg, params object[] parms) { writeToFileAsync("INFO", msg, parms); }
+        public void logErr(string msg, params object[] parms) { writeToFileAsync("ERR!", msg, parms); }
+        /// <summary>
+        /// Lines look like "07 14:03:22.512 INFO text"; msg is a format string, so literal braces
+        /// in it must be doubled.
+        /// </summary>
+        private async void writeToFileAsync(string logType, string msg, params object[] parms) {
+            var datestr = DateTime.Now.ToString("dd HH:mm:ss.fff");
+            string key = string.Format("{0} {1} {2}", datestr, logType, string.Format(msg, parms));
+            OnLogEntry?.Invoke(key);
+            Debug.WriteLine(key);
+            if (_initialized) {
+                await GenLib.AppendLinesToFileAsync(_logFile, new List<string> { key });
+            }
+            // The counter also grows before init and after shutdown, but rotation only happens
+            // while initialized; with the default limit, rotation comes at line 5000.
+            _numLinesSoFar++;
+            if (_initialized && _numLinesSoFar >= _maxLinesPerFile) rotateFilesAsync();
+        }
+    }
+}
