@@ -223,7 +223,7 @@ namespace CorpStoreServer
                 "---------\n" +
                 "CorpStoreServer startWin32App exeName=\"c:\\windows\\system32\\notepad.exe\" \n" +
                 "CorpStoreServer startEnterpriseApp familyName= CorpStore_zykmbad61hv5m appxFn=\"c:\\corpStore.appx\" \n" +
-                "CorpStoreServer startStoreApp displayName=\"Angry Birds Space\" storeID=\"8ece2571-91e0-4f2f-b7e5-b0b7944ced2d\" \n",
+                "CorpStoreServer startStoreApp displayName=\"Angry Birds Space\" storeID=\"8ece2571-91e0-4f2f-b7e5-b0b7944ced2d\" \n" +
                     "CorpStoreServer updateMasterCatalog commonCatalogFn=commonCatalog.json"
                 );
         }

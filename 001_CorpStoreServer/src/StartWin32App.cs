@@ -12,7 +12,7 @@ namespace CorpStoreServer {
                 string exeName = GenLib.GetParm(parms, "exeName");
                 string args = GenLib.GetParm(parms, "args");
                 
-                if (File.Exists(parms.Get("exeName"))) {
+                if (File.Exists(exeName)) {
                     ProcessStartInfo startInfo = new ProcessStartInfo(exeName);
                     startInfo.Arguments = args;
 
