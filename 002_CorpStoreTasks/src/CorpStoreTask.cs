@@ -109,11 +109,9 @@ namespace CorpStoreTasks
             XmlNodeList tileImageAttributes = xml.GetElementsByTagName("image");
             XmlNodeList tileTextAttributes = xml.GetElementsByTagName("text");
             ((XmlElement)tileImageAttributes[0]).SetAttribute("src", "ms-appx:///Assets/CorpStore 150x150.png");
-            // The template is filled as one base logo plus four app slots, so images must hold at
-            // least four entries and the template at least five image elements; fewer featured
-            // apps in the JSON makes images[j] throw, which updateLiveTileAsync catches and the
-            // tile stays cleared.
-            for (int j = 0; j < 4; j++)
+            // The template is filled as one base logo plus up to four app slots; with fewer
+            // featured apps only their slots are filled.
+            for (int j = 0; j < Math.Min(4, images.Count); j++)
             {
                 ((XmlElement)tileImageAttributes[j+1]).SetAttribute("src", images[j]);
             }

@@ -68,6 +68,10 @@ namespace CorpStore {
                 rootFrame.Language = ApplicationLanguages.Languages[0];
                                 
                 rootFrame.NavigationFailed += OnNavigationFailed;
+
+                // Attached once, with the new frame, so About is listed only once.
+                var settingsPane = SettingsPane.GetForCurrentView();
+                settingsPane.CommandsRequested += App_CommandsRequested;
                 App.LogInfo("Arguments passed to OnLaunched = '{0}'",e.Arguments);
                 // The first space-separated token of the launch arguments is treated as an app
                 // family name. An empty argument string splits into one empty token, so the check
@@ -109,11 +113,6 @@ namespace CorpStore {
                 
             }
             Window.Current.Activate();
-
-            // This handler is attached again on every launch, including when the window already
-            // existed.
-            var settingsPane = SettingsPane.GetForCurrentView();
-            settingsPane.CommandsRequested += App_CommandsRequested;
         }
 
         void App_CommandsRequested(SettingsPane sender, SettingsPaneCommandsRequestedEventArgs args) {

@@ -94,7 +94,7 @@ namespace CorpStore
 			if (viewModel.GroupList == null)
 			{
 				GenLib.RegisterBackgroundTask(
-					"CorpStoreTasks.CheckForNewApps",
+					"CorpStoreTasks.CorpStoreTask",
 					"CheckForNewApps",
 					new MaintenanceTrigger(15, false),
 					new SystemCondition(SystemConditionType.UserPresent));

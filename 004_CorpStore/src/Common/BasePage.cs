@@ -20,6 +20,18 @@ namespace CorpStore.Common
 
         private Control layoutControl;
 
+        /// <summary>
+        /// Joins the page to its NavigationHelper (LoadState, SaveState) and WindowHelper.
+        /// </summary>
+        public BasePage()
+        {
+            this.navigationHelper = new NavigationHelper(this);
+            this.navigationHelper.LoadState += navigationHelper_LoadState;
+            this.navigationHelper.SaveState += navigationHelper_SaveState;
+            this.windowHelper = new WindowHelper(this, this.OnWindowSizeChanged);
+            this.Loaded += LayoutControl_Loaded;
+        }
+
         public NavigationHelper NavigationHelper
         {
             get

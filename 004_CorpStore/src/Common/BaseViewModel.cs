@@ -1,6 +1,5 @@
 namespace CorpStore.Common
 {
-    using CorpStore.Controls.CloudStoreProtocol;
     using Windows.Security.Credentials;
     using Windows.UI.Popups;
 

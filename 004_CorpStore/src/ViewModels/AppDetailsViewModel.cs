@@ -244,7 +244,7 @@ namespace CorpStore.ViewModels
                     success = true;
                 
                 if (!success)
-                    logErrWithMsg("Error launching app '{0}'; make sure that CorpStoreServer has been registered with the 'corpStore' protocol");
+                    logErrWithMsg("Error launching app '{0}'; make sure that CorpStoreServer has been registered with the 'corpStore' protocol", app.DisplayName);
                 else
                 {
                     logInfo("Launched '{0}' application '{1}' OK", app.AppType().ToString(), app.DisplayName);

@@ -164,9 +164,9 @@ namespace CorpStore.ViewModels
 
         public async Task RefreshCurrentGroup()
         {
-            // Writes the field directly, so no PropertyChanged is raised and bound UI does not see
-            // the reloaded group; a group no longer in the catalog leaves currentGroup null.
-            currentGroup = await findCurrentGroupAsync(currentGroup.Name);
+            // Set through the property so bound UI shows the reloaded group; a group no longer in
+            // the catalog leaves CurrentGroup null.
+            CurrentGroup = await findCurrentGroupAsync(currentGroup.Name);
         }
 
         private async Task<PackageInfoGroup> findCurrentGroupAsync(string groupName)

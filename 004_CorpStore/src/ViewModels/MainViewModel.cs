@@ -10,6 +10,7 @@ namespace CorpStore.ViewModels
     using Windows.Storage.Search;
     using Windows.System;
     using CorpStore.Common;
+    using CorpStore.Library;
     using CorpStore.Models;
 
     using StoreHelper;
@@ -108,9 +109,9 @@ namespace CorpStore.ViewModels
         /// <summary>
         /// Read masterCatalog.json into a group list (shown in flipview1)
         /// </summary>
-        /// <param name="navData">not used</param>
+        /// <param name="navData">not used; may be left out</param>
         /// <returns>true if correctly initialized; false for any error condition</returns>
-        public async Task<bool> InitAsync(NavData navData)
+        public async Task<bool> InitAsync(NavData navData = null)
         {
             // A null result means the catalog could not be loaded; the previous group list is then
             // lost as well, and callers get false.
