@@ -78,7 +78,6 @@ namespace CorpStore.Tests
         {
             using (var box = new Sandbox())
             {
-                var outFn = Path.Combine(box.Dir, "out.txt");
                 var output = box.Server("startEnterpriseApp", "familyName=" + FAMILY_NAME, "appxFn=" + Path.Combine(box.Dir, "missing.appx"));
                 Assert.Contains("ERR! Detailed Error Text: Package file", output);
                 Assert.Contains("missing.appx' does not exist", output);

@@ -19,11 +19,6 @@ namespace CorpStore.Common
         private static Dictionary<string, object> sessionState = new Dictionary<string, object>();
         private static Dictionary<Frame, string> registeredFrames = new Dictionary<Frame, string>();
 
-        public static Dictionary<string, object> SessionState
-        {
-            get { return sessionState; }
-        }
-
         /// <summary>
         /// The frame's history and page states are kept under sessionStateKey.
         /// </summary>

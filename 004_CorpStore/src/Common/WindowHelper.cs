@@ -17,14 +17,13 @@ namespace CorpStore.Common
     {
         private Control page;
         private Action<Size> onWindowSizeChanged;
-
-        public List<WindowState> States { get; private set; }
+        private List<WindowState> states;
 
         public WindowHelper(Control page, Action<Size> onWindowSizeChanged)
         {
             this.page = page;
             this.onWindowSizeChanged = onWindowSizeChanged;
-            this.States = new List<WindowState>
+            this.states = new List<WindowState>
             {
                 new WindowState { State = "Landscape", MatchCriterium = (width, height) => width >= height },
                 new WindowState { State = "Portrait", MatchCriterium = (width, height) => width < height }
@@ -48,7 +47,7 @@ namespace CorpStore.Common
 
         private void updateState(Size size)
         {
-            var windowState = this.States.FirstOrDefault(s => s.MatchCriterium(size.Width, size.Height));
+            var windowState = this.states.FirstOrDefault(s => s.MatchCriterium(size.Width, size.Height));
             if (windowState != null)
                 VisualStateManager.GoToState(this.page, windowState.State, false);
             this.onWindowSizeChanged(size);
