@@ -42,6 +42,11 @@ namespace CorpStore.Tests
                 var output = box.Server("setCommonCatalog");
                 Assert.Contains("commonCatalogFn is a required parameter", output);
                 Assert.Equal(before, File.ReadAllText(box.AppSettingsFn));
+
+                var otherFn = box.Write("other/catalog.json", "{ \"Groups\": [] }");
+                output = box.Server("corpstore://setCommonCatalog?commonCatalogFn=" + Uri.EscapeDataString(otherFn));
+                Assert.Contains("commonCatalogFn is a required parameter", output);
+                Assert.Equal(before, File.ReadAllText(box.AppSettingsFn));
             }
         }
 

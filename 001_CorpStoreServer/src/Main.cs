@@ -153,6 +153,8 @@ namespace CorpStoreServer
                     {
                         UriBuilder corpStoreUri = new UriBuilder(args[0]);
                         parms = corpStoreUri.ParseQuery();
+                        // a link names no common catalog; only a typed command sets or picks one
+                        parms.Remove("commonCatalogFn");
                         logInfo("Number of parms found on query line = {0}", parms.Count);
                         taskStr = corpStoreUri.Host;
                         retVal = nameToTask(taskStr, out taskToRun);

@@ -16,7 +16,7 @@ namespace CorpStoreServer {
                     ProcessStartInfo startInfo = new ProcessStartInfo(exeName);
                     startInfo.Arguments = args;
 
-                    Process p = Process.Start(startInfo);
+                    using (Process p = Process.Start(startInfo)) { }
                     
                 } else {
                     logErr("Cannot start win32 process '{0}' since it does not exist.  Check the filename and try again.",exeName);
