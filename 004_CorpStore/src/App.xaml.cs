@@ -35,10 +35,11 @@ namespace CorpStore {
 
         /// <summary>
         /// Any exception not caught elsewhere ends up here and is shown to the user with its
-        /// message and stack trace.
+        /// message and stack trace; it is marked handled so the app lives to show the dialog.
         /// </summary>
         private async void App_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
+            e.Handled = true;
             var dlg = new MessageDialog(e.Exception.Message + " " + e.Exception.StackTrace);
             await dlg.ShowAsync();
         }
@@ -90,9 +91,9 @@ namespace CorpStore {
                     
                 }
                 // Saved state is restored only after a termination by the system, not after the
-                // user closed the app. If restoring throws SuspensionManagerException, the app
-                // simply starts fresh.
-                if (e.PreviousExecutionState == ApplicationExecutionState.Terminated) {
+                // user closed the app, and not over the details page asked for above. If restoring
+                // throws SuspensionManagerException, the app simply starts fresh.
+                if (rootFrame.Content == null && e.PreviousExecutionState == ApplicationExecutionState.Terminated) {
                     try {
                         await SuspensionManager.RestoreAsync();
                     } catch (SuspensionManagerException) {

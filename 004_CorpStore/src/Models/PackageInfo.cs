@@ -5,6 +5,7 @@ using System.Linq;
 using System.IO;
 using Windows.UI.Xaml.Media.Imaging;
 using CorpStore.Common;
+using Newtonsoft.Json;
 using StoreHelper;
 
 namespace CorpStore.Models
@@ -48,6 +49,7 @@ namespace CorpStore.Models
         }
 
         // The property changed method fires when the xaml requests this property, so delay loading of the image (file).
+        [JsonIgnore]
         public BitmapImage SplashScreenImage
         {
             get
@@ -85,6 +87,7 @@ namespace CorpStore.Models
         }
         private BitmapImage logoImage = null;
 
+        [JsonIgnore]
         public BitmapImage LogoImage
         {
             get
@@ -172,6 +175,7 @@ namespace CorpStore.Models
         }
 
         private BitmapImage firstScreenshotImage;
+        [JsonIgnore]
         public BitmapImage FirstScreenshotImage
         {
             get
@@ -181,7 +185,7 @@ namespace CorpStore.Models
                 if (firstScreenshotImage == null)
                 {
                     firstScreenshotImage = new BitmapImage();
-                    if (FirstScreenshotFn.IndexOf("://") == -1)
+                    if (FirstScreenshotFn == null || FirstScreenshotFn.IndexOf("://") == -1)
                         StoreHelper.GenLib.SetImageFromLocalFolderAsync(firstScreenshotImage, getFnWithoutLocalFolder(FirstScreenshotFn));
                     else
                         StoreHelper.GenLib.SetImageFromUriAsync(firstScreenshotImage, FirstScreenshotFn);

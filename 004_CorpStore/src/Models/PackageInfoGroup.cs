@@ -32,9 +32,9 @@ namespace CorpStore.Models
 
         public void SortApplicationsByName()
         {
-            // Ordinal rules follow string.CompareTo under the current culture; a null DisplayName
-            // on the left side throws.
-            Applications.Sort((a1, a2) => { return a1.DisplayName.CompareTo(a2.DisplayName); });
+            // Compares under the current culture, as string.CompareTo does; an app without a
+            // DisplayName sorts first.
+            Applications.Sort((a1, a2) => { return string.Compare(a1.DisplayName, a2.DisplayName); });
         }
     }
 }

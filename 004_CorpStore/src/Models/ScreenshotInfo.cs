@@ -29,6 +29,7 @@ namespace CorpStore.Models
 
         // The property changed method fires when the xaml requests this property, so delay loading of the image (file).
         private BitmapImage screenshotImage = null;
+        [JsonIgnore]
         public BitmapImage ScreenshotImage
         {
             get

@@ -86,6 +86,7 @@ namespace CorpStore.ViewModels
             this.GroupList = new PackageInfoGroupList();
             this.GroupList.Settings.Add("corpDisplayName", "Contoso");
             this.GroupList.Settings.Add("corpPublisherDisplayName", "Microsoft Corporation");
+            this.GroupList.Settings.Add("corpStoreTitle", "Contoso App Store");
 
             // Ten groups of five apps each, fifty in total.
             for (Int32 i = 0;  i < 10;  i++)

@@ -76,14 +76,14 @@ namespace CorpStore.ViewModels
         // pageState in null when the app was launched fresh
         public async Task<bool> InitOrRestoreStateAsync(string serializedNavData, Dictionary<string, object> pageState)
         {
-            // Nothing sets this to true, so callers always get false, even when a saved group was
-            // restored.
+            // True only when the group came from navigation data; a restore from page state
+            // still returns false.
             bool updated = false;
 
             if (pageState == null)
             {
                 // this app was launched from scratch
-                await initFromNavDataAsync(serializedNavData);
+                updated = await initFromNavDataAsync(serializedNavData);
             }
             else
             {

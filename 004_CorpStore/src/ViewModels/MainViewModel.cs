@@ -196,7 +196,10 @@ namespace CorpStore.ViewModels
                 if (svrLaunched)
                 {
                     // The query and its ContentsChanged subscription exist only after a successful
-                    // launch; StopListeningToFilesChanged throws if it is called before that.
+                    // launch; StopListeningToFilesChanged throws if it is called before that. A
+                    // query from an earlier launch is let go of first.
+                    if (_query != null)
+                        _query.ContentsChanged -= OnFilesChanged;
                     _query = ApplicationData.Current.LocalFolder.CreateFileQuery();
 
                     _query.ContentsChanged += OnFilesChanged;
