@@ -17,8 +17,8 @@ namespace StoreHelper {
             _errStr = "";
             _maxLinesPerFile = maxLinesPerFile;
             try {
-                // Names that already end in .log in any letter case are kept as given, so the
-                // backup name below is built from a name that contains .log.
+                // Names that already end in .log in any letter case are kept as given; the
+                // backup name below swaps that extension for .bak.
                 if (!logFn.EndsWith(".log", StringComparison.OrdinalIgnoreCase))
                     logFn += ".log";
                 _logFn = logFn;
@@ -26,10 +26,12 @@ namespace StoreHelper {
                 StorageFolder df = ApplicationData.Current.LocalFolder;
 
                 // Without append, any old log is moved to the .bak name, replacing a previous
-                // backup; with append, counting starts from the lines already in the file.
+                // backup, and counting starts again; with append, counting starts from the lines
+                // already in the file.
                 if (!appendToExisting && await GenLib.FileExistsAsync(df, logFn)) {
-                    string backFn = logFn.Replace(".log", ".bak");
+                    string backFn = System.IO.Path.ChangeExtension(logFn, ".bak");
                     await GenLib.MoveFileAsync(df, logFn, df, backFn, NameCollisionOption.ReplaceExisting);
+                    _numLinesSoFar = 0;
                 }
                 else {
                     //set _numLinesSoFar by reading the log file
@@ -50,12 +52,14 @@ namespace StoreHelper {
 
         /// <summary>
         /// Runs without being awaited, so lines written during the rename may still reach the old
-        /// file; the next append then starts a new .log file.
+        /// file; the counter is reset first so those lines start no second rotation. Appends then
+        /// go to the .log name again, a new empty file once the rename has moved the old one.
         /// </summary>
         private async void rotateFilesAsync() {
-            string backFn = _logFn.Replace(".log", ".bak");
-            await GenLib.RenameFileAsync(ApplicationData.Current.LocalFolder, _logFn, backFn, NameCollisionOption.ReplaceExisting);
+            string backFn = System.IO.Path.ChangeExtension(_logFn, ".bak");
             _numLinesSoFar = 0;
+            await GenLib.RenameFileAsync(ApplicationData.Current.LocalFolder, _logFn, backFn, NameCollisionOption.ReplaceExisting);
+            _logFile = await ApplicationData.Current.LocalFolder.CreateFileAsync(_logFn, CreationCollisionOption.OpenIfExists);
         }
 
         public void shutdown() {
