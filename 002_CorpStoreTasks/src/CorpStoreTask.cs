@@ -85,13 +85,12 @@ namespace CorpStoreTasks
                     displayNames.Add(pkg.DisplayName);
                 }
                 defineTile(appNames, displayNames);
+                result = true;
             }
             catch (Exception e)
             {
                 logErr("Unhandled exception in updateAppTile: {0}", e.Message);
             }
-            // result is never set to true, so this always reports false even after a successful
-            // update.
             return result;
         }
 
