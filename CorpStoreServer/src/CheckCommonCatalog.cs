@@ -12,10 +12,10 @@ namespace CorpStoreServer {
 
                 if (commonCatalogHasChanged(appSettings, out latestChecksum)) {
                     logInfo("Common catalog has changed - attempting to rebuild master catalog");
-                    UpdateMasterCatalog ut = new UpdateMasterCatalog();
+                    UpdateMasterCatalog updateMasterCatalog = new UpdateMasterCatalog();
 
                     // tell the updater to "silently" modify the catalog if it's changed, so it doesn't print error messages during the daily refresh.
-                    ut.Run(log, new NameValueCollection(), appSettings,true); 
+                    updateMasterCatalog.Run(log, new NameValueCollection(), appSettings,true); 
                     appSettings.LastCatalogChecksum = latestChecksum;
                     appSettings.Save(); // write out the settings file since it was just updated
                 } else {
@@ -32,11 +32,11 @@ namespace CorpStoreServer {
         bool commonCatalogHasChanged(AppSettings appSettings, out string latestChecksum) {
             bool changed = false;
             latestChecksum = "";
-            string currChecksum, newChecksum, shortDir;
+            string currChecksum, newChecksum, errInfo;
             try {
                 string commonCatalogFn = appSettings.CommonCatalogFn;
                 currChecksum = appSettings.LastCatalogChecksum;
-                newChecksum = GenLib.GetFileHash(commonCatalogFn,out shortDir);
+                newChecksum = GenLib.GetFileHash(commonCatalogFn,out errInfo);
                 if (newChecksum.Equals(currChecksum)) {
                     logInfo("common catalog at '{0}' has not changed!", commonCatalogFn);
                     latestChecksum = currChecksum;

@@ -185,7 +185,6 @@ namespace CorpStoreServer
         private bool installPackage(string appxFn)
         {
             var retVal = false;
-            string pkgPath = appxFn;
 
             try
             {
@@ -193,12 +192,12 @@ namespace CorpStoreServer
                     appxFn);
 
                 var pkgMgr = new PackageManager();
-                var depOp = pkgMgr.AddPackageAsync(new Uri(pkgPath), 
+                var depOp = pkgMgr.AddPackageAsync(new Uri(appxFn), 
                     null, DeploymentOptions.None);
                 // add completed callback for deployment
                 var opCompletedEvent = new ManualResetEvent(false);
                 depOp.Completed = new AsyncOperationWithProgressCompletedHandler<DeploymentResult, DeploymentProgress>(
-                    (depProgress, status) => opCompletedEvent.Set());
+                    (asyncInfo, status) => opCompletedEvent.Set());
 
                 logInfo("Installing package {0}... waiting to complete",
                     appxFn);
@@ -207,7 +206,7 @@ namespace CorpStoreServer
                 switch (depOp.Status)
                 {
                     case AsyncStatus.Completed:
-                        retVal = true; ;
+                        retVal = true;
                         logInfo("Installation succeeded!");
                         break;
                     case AsyncStatus.Error:

@@ -22,16 +22,16 @@ namespace CorpStoreServer {
                 else
                     currPackage = GenLib.FindPackageByDisplayName(displayName);
 
-                string fullName;
+                string identity;
                 string version;
-                string platform;
-                GenLib.GetPackageDetails(currPackage, out fullName, out version, out platform);
+                string errInfo;
+                GenLib.GetPackageDetails(currPackage, out identity, out version, out errInfo);
                
                 if (currPackage!=null) {
                     logInfo("Found store application to be previously installed.  Attempting to activate it");
 
                     // the full name for this package is PackageFamilyName!AppId
-                    string applicationUserModelId = currPackage.Id.FamilyName + "!" + fullName;
+                    string applicationUserModelId = currPackage.Id.FamilyName + "!" + identity;
 
                     // activate the app. Activation Manager allows for arguments and can return the 
                     // PID of the newly activated application which is useful if you want to do something
