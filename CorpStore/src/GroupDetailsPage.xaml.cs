@@ -62,7 +62,7 @@ namespace CorpStore
         {
             // The deferral is completed in finally so the suggestion request is always released,
             // even when building a logo Uri throws for a missing or relative LogoFn.
-            var searchSuggestunsRequestDeferral = args.Request.GetDeferral();
+            var searchSuggestionsRequestDeferral = args.Request.GetDeferral();
 
             try
             {
@@ -78,7 +78,7 @@ namespace CorpStore
             }
             finally
             {
-                searchSuggestunsRequestDeferral.Complete();
+                searchSuggestionsRequestDeferral.Complete();
             }
         }
 

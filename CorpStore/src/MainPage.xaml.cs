@@ -59,11 +59,9 @@ namespace CorpStore
 			// change to the local folder is logged as an error instead.
 			if (await GenLib.FileExistsAsync(ApplicationData.Current.LocalFolder, fn))
 			{
-				{
-					await viewModel.InitAsync();
-					viewModel.ProgressIsActive = false;
-					logInfoWithToast("Our master catalog file, '{0}', has been created successfully.  You may now start using CorpStore.", fn);
-				}
+				await viewModel.InitAsync();
+				viewModel.ProgressIsActive = false;
+				logInfoWithToast("Our master catalog file, '{0}', has been created successfully.  You may now start using CorpStore.", fn);
 			}
 			else
 				logErrWithMsg("Our localState folder has changed but {0} does not exist", fn);
@@ -213,13 +211,11 @@ namespace CorpStore
 			CorpStore.App.LogInfoWithToast(msg, p);
 		}
 		#endregion
-		#region Not Today
 		private async void btnRefresh_Click(object sender, RoutedEventArgs e)
 		{
 			await viewModel.checkEnvironment(this.FileQuery_ContentsChanged, true);
 
 		}
-		#endregion
 		private async void btnRebuildCatalog_Click(object sender, RoutedEventArgs e)
 		{
 			await viewModel.LaunchUpdateMasterRequest(this.FileQuery_ContentsChanged);

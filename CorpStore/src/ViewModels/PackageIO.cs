@@ -58,9 +58,8 @@ namespace CorpStore.ViewModels
         {
             foreach (PackageInfoGroup group in groupList.Groups)
             {
-                foreach (PackageInfo appInfo in group.Applications)
+                foreach (PackageInfo pi in group.Applications)
                 {
-                    PackageInfo pi = appInfo as PackageInfo;
                     // Paths are built from the package Name, overwriting whatever file name the
                     // JSON held, so the deployed files must follow the "{Name}_logo.png" pattern.
                     pi.LogoFn = string.Format("ms-appdata:///Local/AppFiles/{0}_logo.png", pi.Name);
@@ -68,24 +67,21 @@ namespace CorpStore.ViewModels
 
                     for (int i = 0; i < pi.Screenshots.Count; i++)
                     {
-                        ScreenshotInfo curScrnShot = pi.Screenshots[i];
-                        curScrnShot.Filename = string.Format("ms-appdata:///Local/AppFiles/{0}_screenshot{1}.png", pi.Name, i);
+                        pi.Screenshots[i].Filename = string.Format("ms-appdata:///Local/AppFiles/{0}_screenshot{1}.png", pi.Name, i);
                     }
                 }
             }
 
             // Featured apps are separate objects from the ones in groups, so their paths are fixed
             // again using the same naming rules.
-            foreach (PackageInfo appInfo in groupList.FeaturedApps)
+            foreach (PackageInfo pi in groupList.FeaturedApps)
             {
-                PackageInfo pi = appInfo as PackageInfo;
                 pi.LogoFn = string.Format("ms-appdata:///Local/AppFiles/{0}_logo.png", pi.Name);
                 pi.SplashScreenFn = string.Format("ms-appdata:///Local/AppFiles/{0}_splashscreen.png", pi.Name);
 
                 for (int i = 0; i < pi.Screenshots.Count; i++)
                 {
-                    ScreenshotInfo curScrnShot = pi.Screenshots[i];
-                    curScrnShot.Filename = string.Format("ms-appdata:///Local/AppFiles/{0}_screenshot{1}.png", pi.Name, i);
+                    pi.Screenshots[i].Filename = string.Format("ms-appdata:///Local/AppFiles/{0}_screenshot{1}.png", pi.Name, i);
                 }
             }
         }
