@@ -35,7 +35,7 @@ namespace StoreHelper
         {
             try
             {
-                var item = await folder.GetFileAsync(filename);
+                await folder.GetFileAsync(filename);
                 return true;
             }
             catch { }

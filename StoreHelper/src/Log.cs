@@ -23,24 +23,24 @@ namespace StoreHelper {
                     logFn += ".log";
                 _logFn = logFn;
 
-                StorageFolder df = ApplicationData.Current.LocalFolder;
+                StorageFolder localFolder = ApplicationData.Current.LocalFolder;
 
                 // Without append, any old log is moved to the .bak name, replacing a previous
                 // backup, and counting starts again; with append, counting starts from the lines
                 // already in the file.
-                if (!appendToExisting && await GenLib.FileExistsAsync(df, logFn)) {
+                if (!appendToExisting && await GenLib.FileExistsAsync(localFolder, logFn)) {
                     string backFn = System.IO.Path.ChangeExtension(logFn, ".bak");
-                    await GenLib.MoveFileAsync(df, logFn, df, backFn, NameCollisionOption.ReplaceExisting);
+                    await GenLib.MoveFileAsync(localFolder, logFn, localFolder, backFn, NameCollisionOption.ReplaceExisting);
                     _numLinesSoFar = 0;
                 }
                 else {
                     //set _numLinesSoFar by reading the log file
-                    _numLinesSoFar = await GenLib.CountLines(df, logFn);
+                    _numLinesSoFar = await GenLib.CountLines(localFolder, logFn);
                 }
 
                 // ReplaceExisting gives an empty file when not appending; OpenIfExists keeps the
                 // old lines so the count read above stays accurate.
-                _logFile = await df.CreateFileAsync(logFn, appendToExisting ? CreationCollisionOption.OpenIfExists : CreationCollisionOption.ReplaceExisting);
+                _logFile = await localFolder.CreateFileAsync(logFn, appendToExisting ? CreationCollisionOption.OpenIfExists : CreationCollisionOption.ReplaceExisting);
                 _initialized = true;
                 logInfo("vvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvv");
             }
@@ -79,11 +79,11 @@ namespace StoreHelper {
         /// </summary>
         private async void writeToFileAsync(string logType, string msg, params object[] parms) {
             var datestr = DateTime.Now.ToString("dd HH:mm:ss.fff");
-            string key = string.Format("{0} {1} {2}", datestr, logType, string.Format(msg, parms));
-            OnLogEntry?.Invoke(key);
-            Debug.WriteLine(key);
+            string line = string.Format("{0} {1} {2}", datestr, logType, string.Format(msg, parms));
+            OnLogEntry?.Invoke(line);
+            Debug.WriteLine(line);
             if (_initialized) {
-                await GenLib.AppendLinesToFileAsync(_logFile, new List<string> { key });
+                await GenLib.AppendLinesToFileAsync(_logFile, new List<string> { line });
             }
             // The counter also grows before init and after shutdown, but rotation only happens
             // while initialized; with the default limit, rotation comes at line 5000.
